@@ -1,0 +1,111 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+// The reader keeps its thread, port and run flag in static fields.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GpsTracer.Tests
+{
+    public class GpsTracerTests
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+        static object Field(object o, string name)
+        {
+            return o.GetType().GetField(name, Any).GetValue(o);
+        }
+
+        static void Click(Form1 form, string item)
+        {
+            ((MenuItem)Field(form, item)).PerformClick();
+        }
+
+        /// <summary>Form1 as Program.Main makes it, in a new working directory for its GpsTracer.Log.</summary>
+        static Form1 NewForm()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            Directory.SetCurrentDirectory(dir);
+            return new Form1();
+        }
+
+        static string[] LogLines()
+        {
+            using (var s = new FileStream("GpsTracer.Log", FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                return new StreamReader(s).ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        /// <summary>A Mapper drawing on a bitmap the size of the form's client area.</summary>
+        static Mapper NewMapper(out Bitmap bitmap)
+        {
+            bitmap = new Bitmap(240, 320);
+            return new Mapper(Graphics.FromImage(bitmap), 0, 30, 240, 300);
+        }
+
+        static int Count(Bitmap b, Color c, int x, int y, int w, int h)
+        {
+            int n = 0;
+            for (int i = x; i < x + w; i++)
+                for (int j = y; j < y + h; j++)
+                    if (b.GetPixel(i, j).ToArgb() == c.ToArgb())
+                        n++;
+            return n;
+        }
+
+        [Fact]
+        public void DemoRunWritesGprmcToTheLogOnlyWhileLogIsOn()
+        {
+            Form1 form = NewForm();
+            Click(form, "menuItemDemoMode");
+            Click(form, "menuItemLog");
+            Click(form, "menuItemRunStop");
+            Thread.Sleep(2600);
+            Click(form, "menuItemRunStop");
+            string[] logged = LogLines();
+            Assert.NotEmpty(logged);
+            Assert.All(logged, l => Assert.StartsWith("$GPRMC,", l));
+
+            Click(form, "menuItemLog");
+            Click(form, "menuItemRunStop");
+            Thread.Sleep(2600);
+            Click(form, "menuItemRunStop");
+            Assert.Equal(logged.Length, LogLines().Length);
+        }
+
+        [Fact]
+        public void SavedPathLoadsBackAsTheSameRoute()
+        {
+            Bitmap b;
+            Mapper m = NewMapper(out b);
+            m.drawLatLong("4340.1234", "01110.0050");
+            m.drawLatLong("4341.0100", "01109.0000");
+            string file = Path.GetTempFileName(), again = Path.GetTempFileName();
+            m.savePath(file);
+            Assert.Equal(new[] { "158434", "40250", "157360", "40140" }, File.ReadAllLines(file));
+
+            Mapper loaded = NewMapper(out b);
+            loaded.loatPath(file);
+            loaded.savePath(again);
+            Assert.Equal(File.ReadAllLines(file), File.ReadAllLines(again));
+        }
+
+        [Fact]
+        public void ZoomRedrawsTheRouteAtTheNewScale()
+        {
+            Bitmap b;
+            Mapper m = NewMapper(out b);
+            m.drawLatLong("4340.1000", "01110.1000");
+            m.drawLatLong("4340.1200", "01110.1000");
+            m.Scale = 5;
+            m.clearAndDraw();
+            // The newest point is 200 east of the first: 40 px from the center (120,180) at scale 5.
+            Assert.NotEqual(0, Count(b, Color.Red, 157, 177, 7, 7));
+            Assert.Equal(0, Count(b, Color.Red, 137, 177, 7, 7));
+        }
+    }
+}
