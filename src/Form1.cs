@@ -176,6 +176,7 @@ namespace GpsTracer
             // 
             // trackBar1
             // 
+            this.trackBar1.AutoSize = false;
             this.trackBar1.Location = new System.Drawing.Point(3, 3);
             this.trackBar1.Maximum = 250;
             this.trackBar1.Minimum = 1;
@@ -187,7 +188,7 @@ namespace GpsTracer
             // 
             // openFileDialog1
             // 
-            this.openFileDialog1.FileName = "openFileDialog1";
+            this.openFileDialog1.FileName = "";
             this.openFileDialog1.Filter = "PathFiles|*.path";
             // 
             // saveFileDialog1
@@ -215,6 +216,7 @@ namespace GpsTracer
             this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseUp);
             this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseMove);
             this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseDown);
+            this.Paint += new System.Windows.Forms.PaintEventHandler(this.Form1_Paint);
             this.ResumeLayout(false);
         }
         #endregion
@@ -270,7 +272,7 @@ namespace GpsTracer
 
         private void menuItem4_Click(object sender, EventArgs e)
         {
-            if (m_rTh!=null)
+            if (m_isRunning)
             {
                 m_rTh.stop();
                 // Waits after stopping the reader before the application exits.
@@ -303,7 +305,7 @@ namespace GpsTracer
         Point touch;
         private void Form1_MouseMove(object sender, MouseEventArgs e)
         {
-            if (m_mapper != null)
+            if (m_mapper != null && e.Button == MouseButtons.Left)
             {
                 // The offset is the movement since the last mouse event. Dragging right gives a
                 // negative value, which moveCenter subtracts, so the map follows the pointer.
@@ -352,7 +354,7 @@ namespace GpsTracer
 
         private void menuItemCom1_Click(object sender, EventArgs e)
         {
-            m_port ="COM1";
+            m_port = reader.m_port = "COM1";
             // Clears every port check mark, so only the chosen port stays checked.
             comMenuItemUnchecker();
             ((MenuItem)sender).Checked = true;
@@ -360,28 +362,28 @@ namespace GpsTracer
 
         private void menuItemCom2_Click(object sender, EventArgs e)
         {
-            m_port = "COM2";
+            m_port = reader.m_port = "COM2";
             comMenuItemUnchecker();
             ((MenuItem)sender).Checked = true;
         }
 
         private void menuItemCom3_Click(object sender, EventArgs e)
         {
-            m_port = "COM3";
+            m_port = reader.m_port = "COM3";
             comMenuItemUnchecker();
             ((MenuItem)sender).Checked = true;
         }
 
         private void menuItemCom4_Click(object sender, EventArgs e)
         {
-            m_port = "COM4";
+            m_port = reader.m_port = "COM4";
             comMenuItemUnchecker();
             ((MenuItem)sender).Checked = true;
         }
 
         private void menuItemCom5_Click(object sender, EventArgs e)
         {
-            m_port = "COM5";
+            m_port = reader.m_port = "COM5";
             comMenuItemUnchecker();
             ((MenuItem)sender).Checked = true;
         }
@@ -397,6 +399,11 @@ namespace GpsTracer
         private void menuItemCenter_Click(object sender, EventArgs e)
         {
             m_mapper.centerInTheMiddle();
+        }
+
+        private void Form1_Paint(object sender, PaintEventArgs e)
+        {
+            m_mapper.clearAndDraw();
         }
     }
 }

@@ -91,8 +91,8 @@ namespace GpsTracer
             }
             // The newest point is marked in red. With no new segment, x and y are still 0.
             m_g.DrawEllipse(m_lastPointPen, new Rectangle((int)x-2, (int)y-2, 4, 4));
-            // Advances by one per call, whatever the number of segments drawn.
-            m_drawded++;
+            // Every segment up to the newest point is drawn now; the next one starts at the count.
+            m_drawded = Math.Max(1, m_points.Count);
         }
         public float Scale
         {
@@ -114,8 +114,8 @@ namespace GpsTracer
             int i = m_points.Count;
             if (i == 0)
                 return;
-            m_center.X = (int)((m_points[i - 1].X - m_points[0].X) / m_scale);
-            m_center.Y = (int)((m_points[i - 1].Y - m_points[0].Y) / m_scale);
+            m_center.X = m_clip.X + m_clip.Width / 2 - (int)((m_points[i - 1].X - m_points[0].X) / m_scale);
+            m_center.Y = m_clip.Y + m_clip.Height / 2 - (int)((m_points[i - 1].Y - m_points[0].Y) / m_scale);
             clearAndDraw();
         }
         public void loatPath(String filename)

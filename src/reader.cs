@@ -13,7 +13,7 @@ namespace GpsTracer
         static bool m_run=false;
         static SerialPort m_serialPort1;
         static public String m_readed="";
-        static String m_port;
+        static public String m_port;
         static bool m_demo;
         public delegate void DataReceivedEventHandler(String data);
         public event DataReceivedEventHandler dataReceived;

@@ -107,5 +107,69 @@ namespace GpsTracer.Tests
             Assert.NotEqual(0, Count(b, Color.Red, 157, 177, 7, 7));
             Assert.Equal(0, Count(b, Color.Red, 137, 177, 7, 7));
         }
+
+        [Fact]
+        public void ReceivedFixesAreJoinedAtOnce()
+        {
+            Bitmap b;
+            Mapper m = NewMapper(out b);
+            m.parseAndDraw("$GPRMC,170111,A,4340.1000,N,01110.1000,W,000.0,360.0,060199,017.5,W*73");
+            m.parseAndDraw("$GPRMC,170111,A,4340.1200,N,01110.1000,W,000.0,360.0,060199,017.5,W*73");
+            // The two points are at (120,180) and (140,180).
+            Assert.Equal(Color.MediumBlue.ToArgb(), b.GetPixel(130, 180).ToArgb());
+        }
+
+        [Fact]
+        public void CenterPutsTheNewestPointInTheMiddleOfTheMap()
+        {
+            Bitmap b;
+            Mapper m = NewMapper(out b);
+            m.drawLatLong("4340.1000", "01110.1000");
+            m.drawLatLong("4340.1200", "01110.1300");
+            m.drawLatLong("4340.1400", "01110.1100");
+            m.centerInTheMiddle();
+            Assert.NotEqual(0, Count(b, Color.Red, 117, 177, 7, 7));
+        }
+
+        [Fact]
+        public void OnlyADragWithTheLeftButtonMovesTheMap()
+        {
+            Form1 form = NewForm();
+            object mapper = Field(form, "m_mapper");
+            MethodInfo move = typeof(Control).GetMethod("OnMouseMove", Any), down = typeof(Control).GetMethod("OnMouseDown", Any);
+            Point center = (Point)Field(mapper, "m_center");
+            move.Invoke(form, new object[] { new MouseEventArgs(MouseButtons.None, 0, 100, 100, 0) });
+            move.Invoke(form, new object[] { new MouseEventArgs(MouseButtons.None, 0, 150, 100, 0) });
+            Assert.Equal(center, (Point)Field(mapper, "m_center"));
+
+            down.Invoke(form, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 150, 100, 0) });
+            move.Invoke(form, new object[] { new MouseEventArgs(MouseButtons.Left, 0, 170, 90, 0) });
+            Assert.Equal(new Point(center.X + 20, center.Y - 10), (Point)Field(mapper, "m_center"));
+        }
+
+        [Fact]
+        public void ExitStopsAReadingAndNeedsNone()
+        {
+            // As at start: no port was created and no demo run has set the reader's mode.
+            typeof(reader).GetField("m_demo", Any).SetValue(null, false);
+            Click(NewForm(), "menuItemExit");
+
+            Form1 form = NewForm();
+            Click(form, "menuItemDemoMode");
+            Click(form, "menuItemLog");
+            Click(form, "menuItemRunStop");
+            Thread.Sleep(1600);
+            Click(form, "menuItemExit");
+            int logged = LogLines().Length;
+            Thread.Sleep(2100);
+            Assert.Equal(logged, LogLines().Length);
+        }
+
+        [Fact]
+        public void ChosenComPortIsTheOneTheReaderOpens()
+        {
+            Click(NewForm(), "menuItemCom1");
+            Assert.Equal("COM1", reader.m_port);
+        }
     }
 }
