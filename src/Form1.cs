@@ -52,6 +52,8 @@ namespace GpsTracer
             {
                 components.Dispose();
             }
+            if (disposing)
+                m_graphics.Dispose();
             base.Dispose(disposing);
         }
         #region Windows Forms Designer generated code
@@ -337,9 +339,8 @@ namespace GpsTracer
             // saved.
             if (m_isRunning)
                 menuItemRunStop_Click(sender, e);
-            openFileDialog1.ShowDialog();
-            // An empty file name leaves the current route unchanged.
-            if (openFileDialog1.FileName.Length > 0)
+            // Cancel leaves the current route unchanged.
+            if (openFileDialog1.ShowDialog() == DialogResult.OK)
                 m_mapper.loatPath(openFileDialog1.FileName);
         }
 
@@ -347,8 +348,7 @@ namespace GpsTracer
         {
             if (m_isRunning)
                 menuItemRunStop_Click(sender, e);
-            saveFileDialog1.ShowDialog();
-            if (saveFileDialog1.FileName.Length > 0)
+            if (saveFileDialog1.ShowDialog() == DialogResult.OK)
                 m_mapper.savePath(saveFileDialog1.FileName);
         }
 

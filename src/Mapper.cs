@@ -63,20 +63,27 @@ namespace GpsTracer
         public void drawLatLong(String latitude,String longitude)
         {
             Point p=new Point();
-            // Needs at least 9 characters. For "4340.1234": 1234 + 40*60 + 43*3600 = 158434.
+            // Needs at least 9 characters. The unit is a ten-thousandth of a minute, so for
+            // "4340.1234": 1234 + 40*10000 + 43*600000 = 26201234.
             // Longitude is built the same way from its last 9 characters.
             p.X = Convert.ToInt32(latitude.Substring(latitude.Length - 4, 4));
             p.Y = Convert.ToInt32(longitude.Substring(longitude.Length - 4, 4));
-            p.X += Convert.ToInt32(latitude.Substring(latitude.Length - 7, 2)) * 60;
-            p.Y += Convert.ToInt32(longitude.Substring(longitude.Length - 7, 2)) * 60;
-            p.X += Convert.ToInt32(latitude.Substring(latitude.Length - 9, 2)) * 3600;
-            p.Y += Convert.ToInt32(longitude.Substring(longitude.Length - 9, 2)) * 3600;
+            p.X += Convert.ToInt32(latitude.Substring(latitude.Length - 7, 2)) * 10000;
+            p.Y += Convert.ToInt32(longitude.Substring(longitude.Length - 7, 2)) * 10000;
+            p.X += Convert.ToInt32(latitude.Substring(latitude.Length - 9, 2)) * 600000;
+            p.Y += Convert.ToInt32(longitude.Substring(longitude.Length - 9, 2)) * 600000;
             m_points.Add(p);
             draw();
         }
         public void draw()
         {
             float x = 0, x2 = 0, y = 0, y2 = 0;
+            // The newest point is marked even when no new segment is drawn.
+            if (m_points.Count > 0)
+            {
+                x = (m_points[m_points.Count - 1].X - m_points[0].X)/m_scale + m_center.X;
+                y = (m_points[m_points.Count - 1].Y - m_points[0].Y)/m_scale + m_center.Y;
+            }
             for (int i = m_drawded; i < m_points.Count; i++)
             {
                 
@@ -89,7 +96,7 @@ namespace GpsTracer
                 m_g.DrawLine(m_linePen, (int)x, (int)y, (int)x2, (int)y2);
                 m_g.DrawEllipse(m_pointPen, new Rectangle((int)x2-2,(int)y2-2,4,4));
             }
-            // The newest point is marked in red. With no new segment, x and y are still 0.
+            // The newest point is marked in red.
             m_g.DrawEllipse(m_lastPointPen, new Rectangle((int)x-2, (int)y-2, 4, 4));
             // Every segment up to the newest point is drawn now; the next one starts at the count.
             m_drawded = Math.Max(1, m_points.Count);
@@ -120,22 +127,24 @@ namespace GpsTracer
         }
         public void loatPath(String filename)
         {
-            System.IO.StreamReader sr = new System.IO.StreamReader(filename);
-            // The file holds two lines per point, X and then Y, as savePath writes them.
-            m_points.Clear();
-            int i = 0;
-            Point p = new Point();
-            while (!sr.EndOfStream)
+            using (System.IO.StreamReader sr = new System.IO.StreamReader(filename))
             {
-                string text = sr.ReadLine();
-                p.X = Convert.ToInt32(text);
-                text = sr.ReadLine();
-                p.Y  = Convert.ToInt32(text);
-                m_points.Add(p);
-                i++;
+                // The file holds two lines per point, X and then Y, as savePath writes them.
+                m_points.Clear();
+                int i = 0;
+                Point p = new Point();
+                while (!sr.EndOfStream)
+                {
+                    string text = sr.ReadLine();
+                    p.X = Convert.ToInt32(text);
+                    text = sr.ReadLine();
+                    p.Y  = Convert.ToInt32(text);
+                    m_points.Add(p);
+                    i++;
+                }
+                m_drawded = 1;
+                sr.Close();
             }
-            m_drawded = 1;
-            sr.Close();
             clearAndDraw();
         }
         public void savePath(String filename)

@@ -26,9 +26,13 @@ namespace GpsTracer
             m_demo = demo;
             if (m_th == null)
             {
-                // The port is created once, with the name given when it was first needed.
-                if (!demo && m_serialPort1==null)
+                // The port is created at each start, with the name chosen last, and opened here, so
+                // that a port that can't be opened fails in the caller and not in the thread.
+                if (!demo)
+                {
                     m_serialPort1 = new SerialPort(m_port);
+                    m_serialPort1.Open();
+                }
                 m_th = new Thread(new ThreadStart(this.methodTh));
             }
             m_run = true;
@@ -39,7 +43,7 @@ namespace GpsTracer
             m_run = false;
             // Gives the loop time to see m_run cleared before the port is closed.
             Thread.Sleep(500);
-            if(!m_demo)
+            if(!m_demo && m_serialPort1 != null)
                 m_serialPort1.Close();
             if (m_th != null)
             {
@@ -49,18 +53,29 @@ namespace GpsTracer
         }
         private void methodTh()
         {
-            if (!m_demo)
-                m_serialPort1.Open();
             byte[] readBuffer =new byte[100];
             while (m_run)
             {
-                Thread.Sleep(1000);
                 if (m_demo)
+                {
+                    // The demo sends one fix a second; a receiver is read as fast as it sends.
+                    Thread.Sleep(1000);
                     dataReceived(randomString());
+                }
                 else
                 {
-                    // ReadLine blocks until a newline arrives from the port.
-                    m_readed = m_serialPort1.ReadLine();
+                    // ReadLine blocks until a newline arrives from the port. When stop closes the
+                    // port, a read still waiting fails, and that ends the loop.
+                    try
+                    {
+                        m_readed = m_serialPort1.ReadLine();
+                    }
+                    catch (Exception)
+                    {
+                        if (m_run)
+                            throw;
+                        break;
+                    }
                     if (m_readed.Length > 0)
                         dataReceived(m_readed);
                 }

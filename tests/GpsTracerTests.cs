@@ -86,12 +86,25 @@ namespace GpsTracer.Tests
             m.drawLatLong("4341.0100", "01109.0000");
             string file = Path.GetTempFileName(), again = Path.GetTempFileName();
             m.savePath(file);
-            Assert.Equal(new[] { "158434", "40250", "157360", "40140" }, File.ReadAllLines(file));
+            // The second fix is north of the first, across a whole minute.
+            Assert.Equal(new[] { "26201234", "6700050", "26210100", "6690000" }, File.ReadAllLines(file));
 
             Mapper loaded = NewMapper(out b);
             loaded.loatPath(file);
             loaded.savePath(again);
             Assert.Equal(File.ReadAllLines(file), File.ReadAllLines(again));
+
+            // Cancelled dialogs that last held these files neither load nor save.
+            Form1 form = NewForm();
+            ((FileDialog)Field(form, "openFileDialog1")).FileName = file;
+            ((FileDialog)Field(form, "saveFileDialog1")).FileName = again;
+            var cancel = new System.Windows.Forms.Timer { Interval = 500 };
+            cancel.Tick += (s, e) => { foreach (Form f in Application.OpenForms) if (f.Modal) f.Close(); };
+            cancel.Start();
+            Click(form, "menuItem5");
+            Click(form, "menuItem6");
+            Assert.Empty((System.Collections.IList)Field(Field(form, "m_mapper"), "m_points"));
+            Assert.Equal(4, File.ReadAllLines(again).Length);
         }
 
         [Fact]
@@ -152,6 +165,8 @@ namespace GpsTracer.Tests
         {
             // As at start: no port was created and no demo run has set the reader's mode.
             typeof(reader).GetField("m_demo", Any).SetValue(null, false);
+            typeof(reader).GetField("m_serialPort1", Any).SetValue(null, null);
+            new reader("COM5").stop();
             Click(NewForm(), "menuItemExit");
 
             Form1 form = NewForm();
@@ -168,8 +183,14 @@ namespace GpsTracer.Tests
         [Fact]
         public void ChosenComPortIsTheOneTheReaderOpens()
         {
-            Click(NewForm(), "menuItemCom1");
-            Assert.Equal("COM1", reader.m_port);
+            Form1 form = NewForm();
+            File.WriteAllText("COM1", "");
+            // With no COM5 here, Run fails in the menu's own call and leaves reading off.
+            Assert.Contains("No such file", Assert.Throws<IOException>(() => Click(form, "menuItemRunStop")).Message);
+            Assert.False((bool)Field(form, "m_isRunning"));
+            // COM1 is there but is no serial device: the reader opened the port chosen last.
+            Click(form, "menuItemCom1");
+            Assert.Contains("ioctl", Assert.Throws<IOException>(() => Click(form, "menuItemRunStop")).Message);
         }
     }
 }
