@@ -18,8 +18,8 @@ namespace GpsTracer
         private MenuItem menuItemSettings;
         private TrackBar trackBar1;
         private MenuItem menuItemPath;
-        private MenuItem menuItem6;
-        private MenuItem menuItem5;
+        private MenuItem menuItemSavePath;
+        private MenuItem menuItemLoadPath;
         private MenuItem menuItemDemoMode;
         private MenuItem menuItemCom;
         private MenuItem menuItemCom1;
@@ -76,8 +76,8 @@ namespace GpsTracer
             this.menuItemCom4 = new MenuItem();
             this.menuItemCom5 = new MenuItem();
             this.menuItemPath = new MenuItem();
-            this.menuItem5 = new MenuItem();
-            this.menuItem6 = new MenuItem();
+            this.menuItemLoadPath = new MenuItem();
+            this.menuItemSavePath = new MenuItem();
             this.menuItemExit = new MenuItem();
             this.trackBar1 = new TrackBar();
             this.openFileDialog1 = new OpenFileDialog();
@@ -157,24 +157,24 @@ namespace GpsTracer
             // 
             // menuItemPath
             // 
-            this.menuItemPath.MenuItems.Add(this.menuItem5);
-            this.menuItemPath.MenuItems.Add(this.menuItem6);
+            this.menuItemPath.MenuItems.Add(this.menuItemLoadPath);
+            this.menuItemPath.MenuItems.Add(this.menuItemSavePath);
             this.menuItemPath.Text = "Path";
             // 
-            // menuItem5
+            // menuItemLoadPath
             // 
-            this.menuItem5.Text = "Load Path";
-            this.menuItem5.Click += new System.EventHandler(this.menuItemLoadPath_Click);
+            this.menuItemLoadPath.Text = "Load Path";
+            this.menuItemLoadPath.Click += new System.EventHandler(this.menuItemLoadPath_Click);
             // 
-            // menuItem6
+            // menuItemSavePath
             // 
-            this.menuItem6.Text = "Save Path";
-            this.menuItem6.Click += new System.EventHandler(this.menuItemSavePath_Click);
+            this.menuItemSavePath.Text = "Save Path";
+            this.menuItemSavePath.Click += new System.EventHandler(this.menuItemSavePath_Click);
             // 
             // menuItemExit
             // 
             this.menuItemExit.Text = "Exit";
-            this.menuItemExit.Click += new System.EventHandler(this.menuItem4_Click);
+            this.menuItemExit.Click += new System.EventHandler(this.menuItemExit_Click);
             // 
             // trackBar1
             // 
@@ -272,7 +272,7 @@ namespace GpsTracer
             
         }
 
-        private void menuItem4_Click(object sender, EventArgs e)
+        private void menuItemExit_Click(object sender, EventArgs e)
         {
             if (m_isRunning)
             {

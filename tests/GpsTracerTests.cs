@@ -101,8 +101,8 @@ namespace GpsTracer.Tests
             var cancel = new System.Windows.Forms.Timer { Interval = 500 };
             cancel.Tick += (s, e) => { foreach (Form f in Application.OpenForms) if (f.Modal) f.Close(); };
             cancel.Start();
-            Click(form, "menuItem5");
-            Click(form, "menuItem6");
+            Click(form, "menuItemLoadPath");
+            Click(form, "menuItemSavePath");
             Assert.Empty((System.Collections.IList)Field(Field(form, "m_mapper"), "m_points"));
             Assert.Equal(4, File.ReadAllLines(again).Length);
         }
