@@ -341,7 +341,7 @@ namespace GpsTracer
                 menuItemRunStop_Click(sender, e);
             // Cancel leaves the current route unchanged.
             if (openFileDialog1.ShowDialog() == DialogResult.OK)
-                m_mapper.loatPath(openFileDialog1.FileName);
+                m_mapper.loadPath(openFileDialog1.FileName);
         }
 
         private void menuItemSavePath_Click(object sender, EventArgs e)

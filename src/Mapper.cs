@@ -27,7 +27,7 @@ namespace GpsTracer
         /// Index of the next point whose segment to the previous point has not been drawn yet. It
         /// starts at 1 because segment i joins points i-1 and i.
         /// </summary>
-        private int m_drawded=1;
+        private int m_drawn=1;
         private float m_scale=10;
 
         public Mapper(Graphics g,int x,int y,int width,int height)
@@ -84,7 +84,7 @@ namespace GpsTracer
                 x = (m_points[m_points.Count - 1].X - m_points[0].X)/m_scale + m_center.X;
                 y = (m_points[m_points.Count - 1].Y - m_points[0].Y)/m_scale + m_center.Y;
             }
-            for (int i = m_drawded; i < m_points.Count; i++)
+            for (int i = m_drawn; i < m_points.Count; i++)
             {
                 
                 // Each position is its offset from the first point divided by the scale and
@@ -99,7 +99,7 @@ namespace GpsTracer
             // The newest point is marked in red.
             m_g.DrawEllipse(m_lastPointPen, new Rectangle((int)x-2, (int)y-2, 4, 4));
             // Every segment up to the newest point is drawn now; the next one starts at the count.
-            m_drawded = Math.Max(1, m_points.Count);
+            m_drawn = Math.Max(1, m_points.Count);
         }
         public float Scale
         {
@@ -110,7 +110,7 @@ namespace GpsTracer
         {
             // Resetting the counter to 1 makes draw repaint the whole route over the cleared
             // background.
-            m_g.FillRectangle(m_bgBrush, m_clip);m_drawded = 1;draw();
+            m_g.FillRectangle(m_bgBrush, m_clip);m_drawn = 1;draw();
         }
         public void moveCenter(int x,int y)
         {
@@ -125,7 +125,7 @@ namespace GpsTracer
             m_center.Y = m_clip.Y + m_clip.Height / 2 - (int)((m_points[i - 1].Y - m_points[0].Y) / m_scale);
             clearAndDraw();
         }
-        public void loatPath(String filename)
+        public void loadPath(String filename)
         {
             using (System.IO.StreamReader sr = new System.IO.StreamReader(filename))
             {
@@ -142,7 +142,7 @@ namespace GpsTracer
                     m_points.Add(p);
                     i++;
                 }
-                m_drawded = 1;
+                m_drawn = 1;
                 sr.Close();
             }
             clearAndDraw();

@@ -90,7 +90,7 @@ namespace GpsTracer.Tests
             Assert.Equal(new[] { "26201234", "6700050", "26210100", "6690000" }, File.ReadAllLines(file));
 
             Mapper loaded = NewMapper(out b);
-            loaded.loatPath(file);
+            loaded.loadPath(file);
             loaded.savePath(again);
             Assert.Equal(File.ReadAllLines(file), File.ReadAllLines(again));
 
