@@ -131,16 +131,12 @@ namespace GpsTracer
             {
                 // The file holds two lines per point, X and then Y, as savePath writes them.
                 m_points.Clear();
-                int i = 0;
                 Point p = new Point();
                 while (!sr.EndOfStream)
                 {
-                    string text = sr.ReadLine();
-                    p.X = Convert.ToInt32(text);
-                    text = sr.ReadLine();
-                    p.Y  = Convert.ToInt32(text);
+                    p.X = Convert.ToInt32(sr.ReadLine());
+                    p.Y  = Convert.ToInt32(sr.ReadLine());
                     m_points.Add(p);
-                    i++;
                 }
                 m_drawn = 1;
                 sr.Close();

@@ -53,7 +53,6 @@ namespace GpsTracer
         }
         private void methodTh()
         {
-            byte[] readBuffer =new byte[100];
             while (m_run)
             {
                 if (m_demo)
@@ -86,8 +85,7 @@ namespace GpsTracer
             Random r = new Random();
             // Builds random digits so successive simulated positions differ slightly.
             String g = (int)(r.NextDouble() * 10.0 - 1) + "" + (int)(r.NextDouble() * 10.0 - 1) + "" + (int)(r.NextDouble() * 10.0 - 1) + "" + (int)(r.NextDouble() * 10.0 - 1), g2 = (int)(r.NextDouble() * 10.0 - 1) + "" + (int)(r.NextDouble() * 10.0 - 1) + "" + (int)(r.NextDouble() * 10.0 - 1) + "" + (int)(r.NextDouble() * 10.0 - 1), lat = (int)(r.NextDouble() * 1.0 - 1) + "", lon = (int)(r.NextDouble() * 1.0 - 1) + "";
-            String s = "$GPRMC,170111,A,434" + lat + "." + g + ",N,0111" + lon + "." + g2 + ",W,000.0,360.0,060199,017.5,W*73";
-            return s;
+            return "$GPRMC,170111,A,434" + lat + "." + g + ",N,0111" + lon + "." + g2 + ",W,000.0,360.0,060199,017.5,W*73";
         }
     }
 }
