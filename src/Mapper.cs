@@ -139,7 +139,6 @@ namespace GpsTracer
                     m_points.Add(p);
                 }
                 m_drawn = 1;
-                sr.Close();
             }
             clearAndDraw();
         }
